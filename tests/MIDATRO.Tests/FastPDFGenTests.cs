@@ -1,0 +1,174 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using MIDATRO;
+using Xunit;
+
+public class FastPDFGenTests : IDisposable {
+	readonly string dir = Path.Combine(Path.GetTempPath(), "midatro-" + Guid.NewGuid().ToString("N"));
+	readonly string pdf;
+
+	public FastPDFGenTests() {
+		Directory.CreateDirectory(dir);
+		pdf = Path.Combine(dir, "out.pdf");
+	}
+
+	public void Dispose() {
+		Directory.Delete(dir, true);
+	}
+
+	/// <summary>A 400 × 300 pt template with the given field lines.</summary>
+	string Template(string name, string fields) {
+		string path = Path.Combine(dir, name);
+		File.WriteAllText(path, "# test page\npage 400 300\n" + fields);
+		return path;
+	}
+
+	/// <summary>A started document, written to out.pdf in the test's folder, with one page from the template.</summary>
+	FastPDFGen StartPage(string fields) {
+		var gen = new FastPDFGen(dir);
+		gen.start("out.pdf");
+		gen.startPage(Template("t.tpl", fields));
+		return gen;
+	}
+
+	static void Finish(FastPDFGen gen) {
+		gen.endPage();
+		gen.finish();
+	}
+
+	static string Tool(string name, string arguments) {
+		var info = new ProcessStartInfo(name, arguments) { UseShellExecute = false, RedirectStandardOutput = true };
+		using (Process process = Process.Start(info)) {
+			string output = process.StandardOutput.ReadToEnd();
+			process.WaitForExit();
+			return output;
+		}
+	}
+
+	/// <summary>A word's box from pdftotext -bbox: xMin, yMin, xMax, yMax, y from the page's top.</summary>
+	double[] Word(string word) {
+		Match m = Regex.Match(Tool("pdftotext", "-bbox \"" + pdf + "\" -"),
+			"<word xMin=\"([^\"]+)\" yMin=\"([^\"]+)\" xMax=\"([^\"]+)\" yMax=\"([^\"]+)\">" + Regex.Escape(word) + "</word>");
+		Assert.True(m.Success, word + " is not on the page");
+		return Enumerable.Range(1, 4).Select(i => double.Parse(m.Groups[i].Value, CultureInfo.InvariantCulture)).ToArray();
+	}
+
+	[Fact]
+	public void SampleProgramWritesEncryptedPageWithTextAndImage() {
+		string part = AppDomain.CurrentDomain.BaseDirectory;
+		while (!Directory.Exists(Path.Combine(part, "003_part"))) part = Path.GetDirectoryName(part);
+		part = Path.Combine(part, "003_part");
+		string output = Path.Combine(part, "pdfgensample1_r.pdf");
+		File.Delete(output);
+		string current = Environment.CurrentDirectory;
+		Environment.CurrentDirectory = part;
+		try {
+			Assembly.Load("HelloClass").GetType("HelloClass").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+		} finally {
+			Environment.CurrentDirectory = current;
+		}
+		Assert.Contains("print:yes copy:no change:no addNotes:no", Tool("pdfinfo", "\"" + output + "\""));
+		string text = Tool("pdftotext", "\"" + output + "\" -");
+		Assert.Contains("漢字ABC", text);
+		Assert.Contains("1000131-3-2-503DDDD9", text);
+		Assert.Contains(" jpeg ", Tool("pdfimages", "-list \"" + output + "\""));
+	}
+
+	[Fact]
+	public void TwoTemplatePagesHoldTheirFieldText() {
+		FastPDFGen gen = StartPage("field a 20 250 200 30\n");
+		gen.setPageFieldData("a", "first page");
+		gen.endPage();
+		gen.startPage(Template("second.tpl", "field b 20 20 300 40 12 # with a font size\n"));
+		gen.setPageFieldData("b", "second\npage");
+		Finish(gen);
+		Assert.Contains("Pages:           2", Tool("pdfinfo", pdf));
+		Assert.Equal("first page", Tool("pdftotext", "-f 1 -l 1 " + pdf + " -").Trim());
+		Assert.Equal("second\npage", Tool("pdftotext", "-f 2 -l 2 " + pdf + " -").Trim());
+		double[] second = Word("second");
+		Assert.InRange(second[0], 19, 21);
+		Assert.InRange(second[1], 300 - 60 - 1, 300 - 60 + 3);
+	}
+
+	[Fact]
+	public void LongTextWrapsAtTheFieldWidth() {
+		FastPDFGen gen = StartPage("field a 20 100 120 100\n");
+		gen.setPageFieldData("a", "one two three four five six seven eight");
+		Finish(gen);
+		string[] lines = Tool("pdftotext", pdf + " -").Trim().Split('\n');
+		Assert.True(lines.Length > 1);
+		Assert.Equal("one two three four five six seven eight", string.Join(" ", lines));
+		Assert.True(Word("eight")[2] <= 140);
+	}
+
+	[Fact]
+	public void AlignmentPlacesTextInTheField() {
+		FastPDFGen gen = StartPage("field c 100 200 200 30\nfield r 100 100 200 30\n");
+		gen.setPageFieldDataWithAttribute("c", "MID", 1, 1, 0);
+		gen.setPageFieldDataWithAttribute("r", "END", 2, 2, 0, "", 20, 1f, 4f);
+		Finish(gen);
+		double[] mid = Word("MID"), end = Word("END");
+		Assert.InRange((mid[0] + mid[2]) / 2, 198, 202);
+		Assert.InRange((mid[1] + mid[3]) / 2, 300 - 215 - 3, 300 - 215 + 3);
+		Assert.InRange(end[2], 300 - 4 - 2, 300 - 4 + 1);
+		Assert.InRange(end[3], 200 - 4 - 6, 200 - 4 + 1);
+		Assert.InRange(end[3] - end[1], 18, 22);
+	}
+
+	[Fact]
+	public void PageImageIsPlacedFromAJpegFile() {
+		string jpeg = Path.Combine(dir, "i.jpg");
+		using (var bitmap = new System.Drawing.Bitmap(20, 10)) bitmap.Save(jpeg, System.Drawing.Imaging.ImageFormat.Jpeg);
+		FastPDFGen gen = StartPage("");
+		gen.setPageImageData(jpeg, 50, 60, 2f);
+		Finish(gen);
+		string[] row = Tool("pdfimages", "-list " + pdf).Split('\n')[2].Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+		Assert.Equal(new[] { "20", "10", "rgb", "3", "8", "jpeg" }, row.Skip(3).Take(6));
+		Assert.Equal("36", row[12]);
+	}
+
+	[Fact]
+	public void EncryptionKeepsOnlyTheGivenPermissions() {
+		var gen = new FastPDFGen(dir);
+		gen.setCryptMode("user", "owner", false, true, true, false);
+		gen.start("out.pdf");
+		gen.startPage(Template("t.tpl", "field a 20 250 200 30\n"));
+		gen.setPageFieldData("a", "secret");
+		Finish(gen);
+		Assert.DoesNotContain("Pages:", Tool("pdfinfo", pdf));
+		Assert.Contains("print:no copy:yes change:yes addNotes:no", Tool("pdfinfo", "-upw user " + pdf));
+		Assert.Equal("secret", Tool("pdftotext", "-upw user " + pdf + " -").Trim());
+	}
+
+	[Fact]
+	public void CompressFieldCompressesTheContentStreams() {
+		foreach (bool compress in new[] { false, true }) {
+			var gen = new FastPDFGen(dir);
+			if (compress) gen.compressField();
+			gen.start("out.pdf");
+			gen.startPage(Template("t.tpl", ""));
+			gen.drawLine(10, 10, 390, 290, 1, 0, 0, 0, 0);
+			Finish(gen);
+			string raw = File.ReadAllText(pdf);
+			Assert.Equal(!compress, raw.Contains("10 10 m\n390 290 l"));
+		}
+	}
+
+	[Fact]
+	public void ErrorsReachTheCaller() {
+		var gen = new FastPDFGen(dir);
+		Assert.Equal("File Read Error()", Assert.Throws<ArgumentException>(() => gen.start("")).Message);
+		gen.start("out.pdf");
+		Assert.Contains(Path.Combine(dir, "none.tpl"), Assert.Throws<MemberAccessException>(() => gen.startPage(Path.Combine(dir, "none.tpl"))).Message);
+		Assert.Throws<MemberAccessException>(() => gen.startPage(Template("bad.tpl", "field a 1 2 three 4\n")));
+		Assert.Throws<MemberAccessException>(() => gen.endPage());
+		gen.startPage(Template("t.tpl", "field a 20 250 200 30\n"));
+		Assert.Contains("nosuch", Assert.Throws<ArgumentException>(() => gen.setPageFieldData("nosuch", "x")).Message);
+		Assert.Throws<MemberAccessException>(() => gen.finish());
+	}
+}
