@@ -1,5 +1,7 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -123,7 +125,7 @@ public class FastPDFGenTests : IDisposable {
 	[Fact]
 	public void PageImageIsPlacedFromAJpegFile() {
 		string jpeg = Path.Combine(dir, "i.jpg");
-		using (var bitmap = new System.Drawing.Bitmap(20, 10)) bitmap.Save(jpeg, System.Drawing.Imaging.ImageFormat.Jpeg);
+		using (var bitmap = new Bitmap(20, 10)) bitmap.Save(jpeg, ImageFormat.Jpeg);
 		FastPDFGen gen = StartPage("");
 		gen.setPageImageData(jpeg, 50, 60, 2f);
 		Finish(gen);
@@ -170,5 +172,119 @@ public class FastPDFGenTests : IDisposable {
 		gen.startPage(Template("t.tpl", "field a 20 250 200 30\n"));
 		Assert.Contains("nosuch", Assert.Throws<ArgumentException>(() => gen.setPageFieldData("nosuch", "x")).Message);
 		Assert.Throws<MemberAccessException>(() => gen.finish());
+		File.WriteAllText(Path.Combine(dir, "x.png"), "not an image");
+		Assert.Equal("Imagefile Read Error(" + Path.Combine(dir, "x.png") + ")",
+			Assert.Throws<ArgumentException>(() => gen.setPageImageData(Path.Combine(dir, "x.png"), 0, 0, 1)).Message);
+		Assert.Contains("nosuch", Assert.Throws<ArgumentException>(() => gen.setPageFieldScriptValue("nosuch", "x")).Message);
+	}
+
+	/// <summary>A 3 × 2 bitmap of distinct colours, white at its top-left.</summary>
+	static Bitmap Pixels() {
+		var bitmap = new Bitmap(3, 2);
+		for (int y = 0; y < 2; y++)
+			for (int x = 0; x < 3; x++) bitmap.SetPixel(x, y, x + y == 0 ? Color.White : Color.FromArgb(40 * x, 100 + 50 * y, 7));
+		return bitmap;
+	}
+
+	/// <summary>Each image's drawn width, height, left and bottom, from the uncompressed page content.</summary>
+	string[] Placements() {
+		return Regex.Matches(File.ReadAllText(pdf), @"q (\S+) 0 0 (\S+) (\S+) (\S+) cm /I\d+ Do Q").Cast<Match>()
+			.Select(m => string.Join(" ", m.Groups.Cast<Group>().Skip(1).Select(g => g.Value))).ToArray();
+	}
+
+	[Fact]
+	public void BitmapsAndOtherImageFilesKeepTheirPixels() {
+		string png = Path.Combine(dir, "p.png"), bmp = Path.Combine(dir, "p.bmp"), jpeg = Path.Combine(dir, "p.jpg");
+		Pixels().Save(png, ImageFormat.Png);
+		Pixels().Save(bmp, ImageFormat.Bmp);
+		Pixels().Save(jpeg, ImageFormat.Jpeg);
+		FastPDFGen gen = StartPage("");
+		gen.setPageImageData(Pixels(), 10, 20, 2f);
+		gen.setPageImageData(png, 30, 20, 1f);
+		gen.setPageImageData(bmp, 50, 20, 1f);
+		gen.setPageImageData(new Bitmap(jpeg), 70, 20, 1f);
+		Finish(gen);
+		Assert.Equal(new[] { "6 4 10 20", "3 2 30 20", "3 2 50 20", "3 2 70 20" }, Placements());
+		string[] kinds = Tool("pdfimages", "-list " + pdf).Split('\n').Skip(2).Where(l => l.Length > 0)
+			.Select(l => l.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)).Select(w => w[3] + " " + w[4] + " " + w[8]).ToArray();
+		Assert.Equal(new[] { "3 2 image", "3 2 image", "3 2 image", "3 2 jpeg" }, kinds);
+		Tool("pdfimages", "-l 1 " + pdf + " " + Path.Combine(dir, "x"));
+		Bitmap expected = Pixels();
+		foreach (int i in new[] { 0, 1, 2 }) {
+			byte[] ppm = File.ReadAllBytes(Path.Combine(dir, "x-00" + i + ".ppm"));
+			byte[] rgb = ppm.Skip(ppm.Length - 18).ToArray();
+			for (int p = 0; p < 6; p++) {
+				Color c = expected.GetPixel(p % 3, p / 3);
+				Assert.Equal(new[] { c.R, c.G, c.B }, rgb.Skip(p * 3).Take(3));
+			}
+		}
+	}
+
+	[Fact]
+	public void FieldImagesAreAlignedAndMasked() {
+		string png = Path.Combine(dir, "p.png"), jpeg = Path.Combine(dir, "p.jpg");
+		Pixels().Save(png, ImageFormat.Png);
+		Pixels().Save(jpeg, ImageFormat.Jpeg);
+		FastPDFGen gen = StartPage("field f 100 100 200 100\n");
+		gen.setPageFieldImageData("f", jpeg, 10f, 0, 0);
+		gen.setPageFieldImageData("f", png, 10f, 2, 2, 1);
+		gen.setPageFieldImageData("f", Pixels(), 10f, 1, 1);
+		gen.setPageFieldImageData("f", new Bitmap(jpeg), 10f, 1, 0, 1);
+		Finish(gen);
+		Assert.Equal(new[] { "30 20 100 180", "30 20 270 100", "30 20 185 140", "30 20 185 180" }, Placements());
+		Assert.Equal(2, Regex.Matches(File.ReadAllText(pdf), @"/Mask\[250 255 250 255 250 255\]").Count);
+	}
+
+	[Fact]
+	public void InvisibleFieldIsNotDrawn() {
+		FastPDFGen gen = StartPage("field a 20 250 200 30\nfield b 20 200 200 30\n");
+		gen.setPageFieldInvisible("a");
+		gen.setPageFieldData("a", "hidden");
+		gen.setPageFieldImageData("a", Pixels(), 1f, 0, 0);
+		gen.setPageFieldData("b", "shown");
+		Finish(gen);
+		Assert.Equal("shown", Tool("pdftotext", pdf + " -").Trim());
+		Assert.Empty(Placements());
+	}
+
+	[Fact]
+	public void ScriptValueBecomesAJavaScriptWidget() {
+		FastPDFGen gen = StartPage("field a 20 250 200 30\n");
+		gen.setPageFieldScriptValue("a", "app.alert(1)");
+		Finish(gen);
+		Assert.Contains("/Subtype/Widget/T(a)/Rect[20 250 220 280]/A<</S/JavaScript/JS(app.alert\\(1\\))>>", File.ReadAllText(pdf));
+	}
+
+	[Fact]
+	public void YenSignReplacesBackslashUntilTurnedOff() {
+		FastPDFGen gen = StartPage("field a 20 250 200 30\nfield b 20 200 200 30\n");
+		gen.setYenSign(true);
+		gen.setPageFieldData("a", @"C:\yen");
+		gen.setYenSign(false);
+		gen.setPageFieldData("b", @"C:\back");
+		Finish(gen);
+		Assert.Equal("C:\u00A5yen\n\nC:\\back", Tool("pdftotext", pdf + " -").Trim());
+	}
+
+	[Fact]
+	public void ArrayFieldElementsMoveDownByTheGap() {
+		FastPDFGen gen = StartPage("field a 20 250 200 30\n");
+		gen.makeArrayPageField("a", 3, 40f);
+		gen.setPageFieldData("a[0]", "zero");
+		gen.setPageFieldData("a[2]", "two");
+		Assert.Throws<ArgumentException>(() => gen.setPageFieldData("a", "x"));
+		Assert.Throws<ArgumentException>(() => gen.setPageFieldData("a[3]", "x"));
+		Finish(gen);
+		Assert.Equal(Word("zero")[1] + 80, Word("two")[1], 1);
+	}
+
+	[Fact]
+	public void LinesAndBoxesAreStroked() {
+		FastPDFGen gen = StartPage("");
+		gen.drawLine(10, 20, 110, 20, 2, 3, 1, 2, 1);
+		gen.drawBox(50, 60, 150, 120, 1, 0, 0, 0, 0);
+		Finish(gen);
+		string raw = File.ReadAllText(pdf);
+		Assert.Matches(@"\n2 w\n(.*\n)*\[3 1 2 1\]0 d\n(.*\n)*10 20 m\n110 20 l\nS\n1 w\n\[\]0 d\n50 60 100 60 re\nS\n", raw);
 	}
 }
