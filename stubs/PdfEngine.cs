@@ -153,13 +153,14 @@ namespace MIDATRO {
 				double border, double padding, double leading, double rotate) {
 			Field field = GetField(name);
 			if (invisible.Contains(name)) return;
+			text = text ?? "";
 			if (YenSign) text = text.Replace('\\', '\u00A5');
 			XFont font = new XFont(FontPath(fontName), fontSize > 0 ? fontSize : field.FontSize, (XFontStyleEx)(style & 3));
 			XRect box = ToGraphics(field.Box);
 			if (border > 0) graphics.DrawRectangle(new XPen(XColors.Black, border), box);
 			XGraphicsState state = graphics.Save();
 			graphics.RotateAtTransform(-rotate, box.TopLeft);
-			List<string> lines = Wrap(text ?? "", font, box.Width - 2 * padding);
+			List<string> lines = Wrap(text, font, box.Width - 2 * padding);
 			double lineHeight = font.GetHeight() + leading;
 			double y = box.Top + padding;
 			if (valign == 1) y = box.Top + (box.Height - lines.Count * lineHeight + leading) / 2;
