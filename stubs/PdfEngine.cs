@@ -64,8 +64,7 @@ namespace MIDATRO {
 		}
 
 		public void StartPage(string template) {
-			if (document == null) throw new InvalidOperationException("Document Not Started");
-			if (page != null) throw new InvalidOperationException("Page Not Ended");
+			CheckBetweenPages();
 			double width = 0, height = 0;
 			var read = new Dictionary<string, Field>();
 			string[] lines;
@@ -109,8 +108,7 @@ namespace MIDATRO {
 		}
 
 		public void Finish() {
-			if (document == null) throw new InvalidOperationException("Document Not Started");
-			if (page != null) throw new InvalidOperationException("Page Not Ended");
+			CheckBetweenPages();
 			document.Options.CompressContentStreams = Compress;
 			if (permissions != null) {
 				var security = document.SecuritySettings;
@@ -131,6 +129,12 @@ namespace MIDATRO {
 			userPassword = user;
 			ownerPassword = owner;
 			permissions = new[] { print, modify, copy, annotate };
+		}
+
+		/// <summary>startPage and finish need a started document with no page open.</summary>
+		void CheckBetweenPages() {
+			if (document == null) throw new InvalidOperationException("Document Not Started");
+			if (page != null) throw new InvalidOperationException("Page Not Ended");
 		}
 
 		void CheckPage() {
