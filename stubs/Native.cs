@@ -1,8 +1,9 @@
 /*
  * Stand-in for the native PDF engine that WFastPDFGen calls: the engine itself is not to be had, so
  * these entry points, in the forms WFastPDFGen calls them, hand the PDF work to PdfEngine (PDFsharp).
- * @new gives zeroed unmanaged memory; construct ties a PdfEngine to it. Every call first sets the
- * block's first byte to 0 and, on failure, writes its message there as a NUL-terminated UTF-8 string.
+ * @new gives zeroed unmanaged memory; construct ties a PdfEngine to it, destruct unties it and delete
+ * frees the memory. Every call first sets the block's first byte to 0 and, on failure, writes its
+ * message there as a NUL-terminated UTF-8 string.
  */
 namespace MIDATRO {
 	using System;
@@ -30,6 +31,14 @@ namespace MIDATRO {
 			*(byte*)p = 0;
 			lock (engines) engines[(IntPtr)p] = new PdfEngine(directory);
 			return p;
+		}
+
+		public static void destruct(MFastPDFGen* p) {
+			lock (engines) engines.Remove((IntPtr)p);
+		}
+
+		public static void delete(void* mem) {
+			Marshal.FreeHGlobal((IntPtr)mem);
 		}
 
 		static void Run(MFastPDFGen* p, Action<PdfEngine> call) {

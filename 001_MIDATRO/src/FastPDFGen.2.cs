@@ -307,7 +307,7 @@ namespace MIDATRO
 				try
 				{
 					// Any load failure (unsupported format, missing file) is reported as
-					// ArgumentException with the file name. The Bitmap is not disposed here.
+					// ArgumentException with the file name. The Bitmap is disposed once sent.
 					no = new Bitmap(imageFile);
 
 				}catch(Exception e){
@@ -315,17 +315,20 @@ namespace MIDATRO
 				}
 
 
-				byte[] buf = stream_image_raw( no ) ;
+				using( no )
+				{
+					byte[] buf = stream_image_raw( no ) ;
 
-				unsafe	
-				{		
-					// buf[0] needs at least one element. A bitmap with zero width or height gives
-					// an empty buffer and an IndexOutOfRangeException. The pin only lasts for the
-					// call, so the receiver must use or copy the bytes before it returns.
-					fixed( byte* buf_adr = &buf[0] ) {
-						// The 0 marks the buffer as raw RGB. Width and height are needed because
-						// the buffer has no header.
-						w.setPageImageData_net( (sbyte*)buf_adr , buf.Length, xpos, ypos, mag, 0, no.Width, no.Height );
+					unsafe	
+					{		
+						// buf[0] needs at least one element. A bitmap with zero width or height gives
+						// an empty buffer and an IndexOutOfRangeException. The pin only lasts for the
+						// call, so the receiver must use or copy the bytes before it returns.
+						fixed( byte* buf_adr = &buf[0] ) {
+							// The 0 marks the buffer as raw RGB. Width and height are needed because
+							// the buffer has no header.
+							w.setPageImageData_net( (sbyte*)buf_adr , buf.Length, xpos, ypos, mag, 0, no.Width, no.Height );
+						}
 					}
 				}
 
@@ -419,7 +422,7 @@ namespace MIDATRO
 				try
 				{
 					// This has the same load and error handling as the page-image path. The Bitmap
-					// is not disposed here either.
+					// is disposed once sent here too.
 					no = new Bitmap(imageFile);
 
 				}catch(Exception e){
@@ -427,14 +430,17 @@ namespace MIDATRO
 				}
 
 
-				byte[] buf = stream_image_raw( no ) ;
+				using( no )
+				{
+					byte[] buf = stream_image_raw( no ) ;
 
-				unsafe	
-				{		
-					fixed( byte* buf_adr = &buf[0] ) {
-						// The 0 marks raw RGB, as in the page-image path. mask_mode is passed
-						// through unchanged.
-						w.setPageFieldImageData_net(fieldName, (sbyte*)buf_adr , buf.Length, mag, 0, no.Width, no.Height, align, valign, mask_mode);
+					unsafe	
+					{		
+						fixed( byte* buf_adr = &buf[0] ) {
+							// The 0 marks raw RGB, as in the page-image path. mask_mode is passed
+							// through unchanged.
+							w.setPageFieldImageData_net(fieldName, (sbyte*)buf_adr , buf.Length, mag, 0, no.Width, no.Height, align, valign, mask_mode);
+						}
 					}
 				}
 

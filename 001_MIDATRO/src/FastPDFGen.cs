@@ -126,12 +126,15 @@ namespace MIDATRO {
                 throw new System.ArgumentException("Imagefile Read Error(" + imageFile + ")");
             }
 
-            byte[] buffer = stream_image_raw(myBitmap);
-            // Pinning stops the GC from moving the array while native code reads it through the
-            // pointer, which is valid only inside this block. Flag 0 goes with raw RGB bytes, and
-            // width and height tell the native side how to read the buffer.
-            fixed (byte* p = buffer) {
-                w.setPageImageData_net((sbyte*)p, buffer.Length, xpos, ypos, mag, 0, myBitmap.Width, myBitmap.Height);
+            // The bitmap loaded here is disposed once sent, which frees its handle and the file.
+            using (myBitmap) {
+                byte[] buffer = stream_image_raw(myBitmap);
+                // Pinning stops the GC from moving the array while native code reads it through the
+                // pointer, which is valid only inside this block. Flag 0 goes with raw RGB bytes, and
+                // width and height tell the native side how to read the buffer.
+                fixed (byte* p = buffer) {
+                    w.setPageImageData_net((sbyte*)p, buffer.Length, xpos, ypos, mag, 0, myBitmap.Width, myBitmap.Height);
+                }
             }
         }
         public unsafe void setPageImageData(Bitmap myBitmap, float xpos, float ypos, float mag) {
@@ -174,9 +177,11 @@ namespace MIDATRO {
                 throw new System.ArgumentException("Imagefile Read Error(" + imageFile + ")");
             }
 
-            byte[] buffer = stream_image_raw(myBitmap);
-            fixed (byte* p = buffer) {
-                w.setPageFieldImageData_net(fieldName, (sbyte*)p, buffer.Length, mag, 0, myBitmap.Width, myBitmap.Height, align, valign, mask_mode);
+            using (myBitmap) {
+                byte[] buffer = stream_image_raw(myBitmap);
+                fixed (byte* p = buffer) {
+                    w.setPageFieldImageData_net(fieldName, (sbyte*)p, buffer.Length, mag, 0, myBitmap.Width, myBitmap.Height, align, valign, mask_mode);
+                }
             }
         }
         public void setPageFieldImageData(String fieldName, Bitmap myBitmap, float mag, int align, int valign) {

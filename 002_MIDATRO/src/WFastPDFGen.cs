@@ -24,9 +24,13 @@ namespace MIDATRO{
 			// After every native call the engine's first byte is checked. A nonzero value means it
 			// holds a null-terminated error message in the native 8-bit encoding, and that message
 			// becomes the exception text. Field-data calls and the constructor raise
-			// ArgumentException; the other calls raise MemberAccessException.
-			if (*(sbyte*)p != 0) throw new ArgumentException(
-				new String((sbyte*)p));
+			// ArgumentException; the other calls raise MemberAccessException. A failed constructor
+			// releases the engine before it throws, as the caller gets no instance to release.
+			if (*(sbyte*)p != 0){
+				String message = new String((sbyte*)p);
+				__dtor();
+				throw new ArgumentException(message);
+			}
 		}
 
 		public void endPage(){
@@ -149,8 +153,21 @@ namespace MIDATRO{
 				new String((sbyte*)p));
 		}
 
+		/// <summary>
+		/// Destroys the engine and frees its memory; the finalizer does the same for an instance
+		/// that is dropped without this call.
+		/// </summary>
 		public void __dtor(){
+			if (p != null){
+				Native.destruct(p);
+				Native.delete(p);
+				p = null;
+			}
 			GC.SuppressFinalize(this);
+		}
+
+		~WFastPDFGen(){
+			__dtor();
 		}
 	}
 }

@@ -98,6 +98,20 @@ public class FastPDFGenTests : IDisposable {
 	}
 
 	[Fact]
+	public void DiscardedOrDestroyedGeneratorsFreeTheEngineMemory() {
+		long before = Process.GetCurrentProcess().WorkingSet64;
+		for (int round = 0; round < 10; round++) {
+			for (int i = 0; i < 10; i++) {
+				new FastPDFGen(dir);
+				new FastPDFGen(dir).w.__dtor();
+			}
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+		}
+		Assert.InRange(Process.GetCurrentProcess().WorkingSet64 - before, long.MinValue, 100L << 20);
+	}
+
+	[Fact]
 	public void LongTextWrapsAtTheFieldWidth() {
 		FastPDFGen gen = StartPage("field a 20 100 120 100\n");
 		gen.setPageFieldData("a", "one two three four five six seven eight");
