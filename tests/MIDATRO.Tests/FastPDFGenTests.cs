@@ -63,8 +63,8 @@ public class FastPDFGenTests : IDisposable {
 	[Fact]
 	public void SampleProgramWritesEncryptedPageWithTextAndImage() {
 		string part = AppDomain.CurrentDomain.BaseDirectory;
-		while (!Directory.Exists(Path.Combine(part, "003_part"))) part = Path.GetDirectoryName(part);
-		part = Path.Combine(part, "003_part");
+		while (!Directory.Exists(Path.Combine(part, "HelloClass"))) part = Path.GetDirectoryName(part);
+		part = Path.Combine(part, "HelloClass");
 		string output = Path.Combine(part, "pdfgensample1_r.pdf");
 		File.Delete(output);
 		string current = Environment.CurrentDirectory;
