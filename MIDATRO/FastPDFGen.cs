@@ -25,81 +25,81 @@ namespace MIDATRO {
         /// conversions below.
         /// </summary>
         public WFastPDFGen w;
-        public FastPDFGen(String str1) {
-            w = new WFastPDFGen(str1);
+        public FastPDFGen(String filepath) {
+            w = new WFastPDFGen(filepath);
         }
         public void endPage() {
             w.endPage();
         }
-        public void start(String str1) {
+        public void start(String filename) {
             // Any exception from building a FileInfo for the path is rethrown as an
             // ArgumentException that names the path, and w.start is then not called.
             try {
-                FileInfo fi = new FileInfo(str1);
+                FileInfo fi = new FileInfo(filename);
             } catch (Exception e) {
-                throw new System.ArgumentException("File Read Error(" + str1 + ")");
+                throw new System.ArgumentException("File Read Error(" + filename + ")");
             }
-            w.start(str1);
+            w.start(filename);
         }
         public void finish() {
             w.finish();
         }
-        public void setPageFieldScriptValue(String str1, String str2) {
-            w.setPageFieldScriptValue(str1, str2);
+        public void setPageFieldScriptValue(String fieldName, String value) {
+            w.setPageFieldScriptValue(fieldName, value);
         }
-        public void setPageFieldData(String str1, String str2) {
-            w.setPageFieldData(str1, str2);
+        public void setPageFieldData(String fieldName, String data) {
+            w.setPageFieldData(fieldName, data);
         }
-        public void setPageFieldDataWithAttribute(String str1, String str2, float op3, float op4, int op5) {
-            // In this shortest form the trailing arguments go as an empty string, 0, -1f for the
-            // eighth value and 0f for the rest. The longer overloads send 0f for the eighth value
-            // when it is omitted.
-            w.setPageFieldDataWithAttribute(str1, str2, op3, op4, op5, "", 0, -1f, 0f, 0f, 0f);
+        public void setPageFieldDataWithAttribute(String fieldName, String data, float align, float valign, int font_style) {
+            // In this shortest form the trailing arguments go as an empty font_name, font_size 0,
+            // border -1f and 0f for the rest. The longer overloads send 0f for border when it is
+            // omitted.
+            w.setPageFieldDataWithAttribute(fieldName, data, align, valign, font_style, "", 0, -1f, 0f, 0f, 0f);
         }
-        public void setPageFieldDataWithAttribute(String str1, String str2, float op3, float op4, int op5, String op6) {
-            w.setPageFieldDataWithAttribute(str1, str2, op3, op4, op5, op6, 0, 0f, 0f, 0f, 0f);
+        public void setPageFieldDataWithAttribute(String fieldName, String data, float align, float valign, int font_style, String font_name) {
+            w.setPageFieldDataWithAttribute(fieldName, data, align, valign, font_style, font_name, 0, 0f, 0f, 0f, 0f);
         }
-        public void setPageFieldDataWithAttribute(String str1, String str2, float op3, float op4, int op5, String op6, int op7) {
-            w.setPageFieldDataWithAttribute(str1, str2, op3, op4, op5, op6, op7, 0f, 0f, 0f, 0f);
+        public void setPageFieldDataWithAttribute(String fieldName, String data, float align, float valign, int font_style, String font_name, int font_size) {
+            w.setPageFieldDataWithAttribute(fieldName, data, align, valign, font_style, font_name, font_size, 0f, 0f, 0f, 0f);
         }
-        public void setPageFieldDataWithAttribute(String str1, String str2, float op3, float op4, int op5, String op6, int op7, float op8) {
-            w.setPageFieldDataWithAttribute(str1, str2, op3, op4, op5, op6, op7, op8, 0f, 0f, 0f);
+        public void setPageFieldDataWithAttribute(String fieldName, String data, float align, float valign, int font_style, String font_name, int font_size, float border) {
+            w.setPageFieldDataWithAttribute(fieldName, data, align, valign, font_style, font_name, font_size, border, 0f, 0f, 0f);
         }
-        public void setPageFieldDataWithAttribute(String str1, String str2, float op3, float op4, int op5, String op6, int op7, float op8, float op9) {
-            w.setPageFieldDataWithAttribute(str1, str2, op3, op4, op5, op6, op7, op8, op9, 0f, 0f);
+        public void setPageFieldDataWithAttribute(String fieldName, String data, float align, float valign, int font_style, String font_name, int font_size, float border, float padding) {
+            w.setPageFieldDataWithAttribute(fieldName, data, align, valign, font_style, font_name, font_size, border, padding, 0f, 0f);
         }
-        public void setPageFieldDataWithAttribute(String str1, String str2, float op3, float op4, int op5, String op6, int op7, float op8, float op9, float op10) {
-            w.setPageFieldDataWithAttribute(str1, str2, op3, op4, op5, op6, op7, op8, op9, op10, 0f);
+        public void setPageFieldDataWithAttribute(String fieldName, String data, float align, float valign, int font_style, String font_name, int font_size, float border, float padding, float leading) {
+            w.setPageFieldDataWithAttribute(fieldName, data, align, valign, font_style, font_name, font_size, border, padding, leading, 0f);
         }
-        public void setPageFieldDataWithAttribute(String str1, String str2, float op3, float op4, int op5, String op6, int op7, float op8, float op9, float op10, float op11) {
-            w.setPageFieldDataWithAttribute(str1, str2, op3, op4, op5, op6, op7, op8, op9, op10, op11);
+        public void setPageFieldDataWithAttribute(String fieldName, String data, float align, float valign, int font_style, String font_name, int font_size, float border, float padding, float leading, float rotate) {
+            w.setPageFieldDataWithAttribute(fieldName, data, align, valign, font_style, font_name, font_size, border, padding, leading, rotate);
         }
-        public void setPageFieldInvisible(String str1) {
-            w.setPageFieldInvisible(str1);
+        public void setPageFieldInvisible(String fieldName) {
+            w.setPageFieldInvisible(fieldName);
         }
-        public void startPage(string str1) {
+        public void startPage(string filename) {
             // Same path check as start, done before the native page is opened.
             try {
-                FileInfo fi = new FileInfo(str1);
+                FileInfo fi = new FileInfo(filename);
             } catch (Exception e) {
-                throw new System.ArgumentException("File Read Error(" + str1 + ")");
+                throw new System.ArgumentException("File Read Error(" + filename + ")");
             }
-            w.startPage(str1);
+            w.startPage(filename);
         }
-        public void setCryptMode(String str1, String str2, bool op3, bool op4, bool op5, bool op6) {
+        public void setCryptMode(String userPassword, String ownerPassword, bool print, bool modify, bool copy, bool annotate) {
             // The native call takes its flags as ints, so each bool maps to 1 for true and 0 for
             // false; for example (true, false, true, false) becomes 1, 0, 1, 0.
-            int op3_i, op4_i, op5_i, op6_i;
-            if (op3) op3_i = 1; else op3_i = 0;
-            if (op4) op4_i = 1; else op4_i = 0;
-            if (op5) op5_i = 1; else op5_i = 0;
-            if (op6) op6_i = 1; else op6_i = 0;
-            w.setCryptMode(str1, str2, op3_i, op4_i, op5_i, op6_i);
+            int print_i, modify_i, copy_i, annotate_i;
+            if (print) print_i = 1; else print_i = 0;
+            if (modify) modify_i = 1; else modify_i = 0;
+            if (copy) copy_i = 1; else copy_i = 0;
+            if (annotate) annotate_i = 1; else annotate_i = 0;
+            w.setCryptMode(userPassword, ownerPassword, print_i, modify_i, copy_i, annotate_i);
         }
-        public void setYenSign(bool op1) {
-            int op1_i;
-            if (op1) op1_i = 1; else op1_i = 0;
-            w.setYenSign(op1_i);
+        public void setYenSign(bool yenSign) {
+            int yenSign_i;
+            if (yenSign) yenSign_i = 1; else yenSign_i = 0;
+            w.setYenSign(yenSign_i);
         }
         public void compressField() {
             w.compressField();
@@ -240,20 +240,20 @@ namespace MIDATRO {
                 for (int p_x = 0; p_x < myBitmap.Width; p_x++) {
                     // GetPixel runs once per pixel, so the cost grows with width times height.
                     Color color = myBitmap.GetPixel(p_x, p_y);
-                    int index = color.ToArgb();
+                    int argb = color.ToArgb();
                     // ToArgb packs A, R, G, B from the high byte to the low one. For 0xFF112233
                     // the three writes give 0x11, 0x22 and 0x33.
-                    buffer[buf_index] = (byte)((index >> 16) & 0xff);
-                    buffer[buf_index + 1] = (byte)((index >> 8) & 0xff);
-                    buffer[buf_index + 2] = (byte)(index & 0xff);
+                    buffer[buf_index] = (byte)((argb >> 16) & 0xff);
+                    buffer[buf_index + 1] = (byte)((argb >> 8) & 0xff);
+                    buffer[buf_index + 2] = (byte)(argb & 0xff);
                     buf_index = buf_index + 3;
                 }
             }
             return buffer;
         }
 
-        public void makeArrayPageField(String str1, int op2, float op3) {
-            w.makeArrayPageField(str1, op2, op3);
+        public void makeArrayPageField(String fieldName, int numberOfElement, float gapPt) {
+            w.makeArrayPageField(fieldName, numberOfElement, gapPt);
         }
 
         /// <summary>

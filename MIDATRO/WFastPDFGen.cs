@@ -8,14 +8,14 @@ namespace MIDATRO{
 		/// </summary>
 		public MFastPDFGen* p;
 
-		public WFastPDFGen(string str1){
+		public WFastPDFGen(string filepath){
 			MFastPDFGen* tmp;
 			MFastPDFGen* mem;
 			// Raw storage is allocated first, then the engine is constructed in place with the
 			// template string.
 			mem = (MFastPDFGen*)Native.@new(1928760u);
 			if (mem != null){
-				tmp = Native.construct(mem,str1);
+				tmp = Native.construct(mem,filepath);
 			}
 			else{
 				tmp = null;
@@ -39,8 +39,8 @@ namespace MIDATRO{
 				new String((sbyte*)p));
 		}
 
-		public void start(string str1){
-			Native.start(p,str1);
+		public void start(string filename){
+			Native.start(p,filename);
 			if (*(sbyte*)p != 0) throw new MemberAccessException(
 				new String((sbyte*)p));
 		}
@@ -51,98 +51,98 @@ namespace MIDATRO{
 				new String((sbyte*)p));
 		}
 
-		public void setPageFieldScriptValue(string str1, string str2){
-			Native.setPageFieldScriptValue(p,str1,str2);
+		public void setPageFieldScriptValue(string fieldName, string value){
+			Native.setPageFieldScriptValue(p,fieldName,value);
 			if (*(sbyte*)p != 0) throw new ArgumentException(
 				new String((sbyte*)p));
 		}
 
-		public void setPageFieldData(string str1, string str2){
-			Native.setPageFieldData(p,str1,str2);
+		public void setPageFieldData(string fieldName, string data){
+			Native.setPageFieldData(p,fieldName,data);
 			if (*(sbyte*)p != 0) throw new ArgumentException(
 				new String((sbyte*)p));
 		}
 
-		public void setPageFieldDataWithAttribute(string str1, string str2,
-				float op3, float op4, int op5, string str6, int op7,
-				float op8, float op9, float op10, float op11){
-			// The native argument order differs from this signature: str6 goes right after op3,
-			// ahead of op4.
-			Native.setPageFieldDataWithAttribute(p,str1,str2,op3,str6,op4,op5,op7,op8,op9,op10,op11);
+		public void setPageFieldDataWithAttribute(string fieldName, string data,
+				float align, float valign, int font_style, string font_name, int font_size,
+				float border, float padding, float leading, float rotate){
+			// The native argument order differs from this signature: font_name goes right after
+			// align, ahead of valign.
+			Native.setPageFieldDataWithAttribute(p,fieldName,data,align,font_name,valign,font_style,font_size,border,padding,leading,rotate);
 			if (*(sbyte*)p != 0) throw new ArgumentException(
 				new String((sbyte*)p));
 		}
 
-		public void setPageFieldInvisible(string str1){
-			Native.setPageFieldInvisible(p,str1);
+		public void setPageFieldInvisible(string fieldName){
+			Native.setPageFieldInvisible(p,fieldName);
 			if (*(sbyte*)p != 0) throw new ArgumentException(
 				new String((sbyte*)p));
 		}
 
-		public void startPage(string str1){
-			Native.startPage(p,str1);
+		public void startPage(string filename){
+			Native.startPage(p,filename);
 			if (*(sbyte*)p != 0) throw new MemberAccessException(
 				new String((sbyte*)p));
 		}
 
-		public void setPageImageData(string str1, float op2, float op3,
-				float op4){
-			Native.setPageImageData(p,str1,op2,op3,op4);
+		public void setPageImageData(string imageFile, float xpos, float ypos,
+				float mag){
+			Native.setPageImageData(p,imageFile,xpos,ypos,mag);
 			if (*(sbyte*)p != 0) throw new MemberAccessException(
 				new String((sbyte*)p));
 		}
 
-		public void setPageImageData_net(sbyte* img1, int img_size, float op2,
-				float op3, float op4, int op5, int op6, int op7){
-			// img1 is a raw pointer, so the caller must keep img_size readable bytes there, pinned
+		public void setPageImageData_net(sbyte* img, int img_size, float xpos,
+				float ypos, float mag, int jpeg, int width, int height){
+			// img is a raw pointer, so the caller must keep img_size readable bytes there, pinned
 			// or unmanaged, until this call returns.
-			Native.setPageImageData_net(p,img1,img_size,op2,op3,op4,op5,op6,op7);
+			Native.setPageImageData_net(p,img,img_size,xpos,ypos,mag,jpeg,width,height);
 			if (*(sbyte*)p != 0) throw new MemberAccessException(
 				new String((sbyte*)p));
 		}
 
-		public void setPageFieldImageData(string str0, string str1,
-				float op2, int op3, int op4, int op5){
-			Native.setPageFieldImageData(p,str0,str1,op2,op3,op4,op5);
+		public void setPageFieldImageData(string fieldName, string imageFile,
+				float mag, int align, int valign, int mask_mode){
+			Native.setPageFieldImageData(p,fieldName,imageFile,mag,align,valign,mask_mode);
 			if (*(sbyte*)p != 0) throw new MemberAccessException(
 				new String((sbyte*)p));
 		}
 
-		public void setPageFieldImageData_net(string str0, sbyte* img1, int img_size, float op4, int op5, int op6, int op7, int op8, int op9, int op10){
-			Native.setPageFieldImageData_net(p,str0,img1,img_size,op4,op5,op6,op7,op8,op9,op10);
+		public void setPageFieldImageData_net(string fieldName, sbyte* img, int img_size, float mag, int jpeg, int width, int height, int align, int valign, int mask_mode){
+			Native.setPageFieldImageData_net(p,fieldName,img,img_size,mag,jpeg,width,height,align,valign,mask_mode);
 			if (*(sbyte*)p != 0) throw new MemberAccessException(
 				new String((sbyte*)p));
 		}
 
-		public void setCryptMode(string str1, string str2, int op3, int op4,
-				int op5, int op6){
-			Native.setCryptMode(p,str1,str2,op3,op4,op5,op6);
+		public void setCryptMode(string userPassword, string ownerPassword, int print, int modify,
+				int copy, int annotate){
+			Native.setCryptMode(p,userPassword,ownerPassword,print,modify,copy,annotate);
 			if (*(sbyte*)p != 0) throw new MemberAccessException(
 				new String((sbyte*)p));
 		}
 
-		public void makeArrayPageField(string str1, int op2, float op3){
-			Native.makeArrayPageField(p,str1,op2,op3);
+		public void makeArrayPageField(string fieldName, int numberOfElement, float gapPt){
+			Native.makeArrayPageField(p,fieldName,numberOfElement,gapPt);
 			if (*(sbyte*)p != 0) throw new MemberAccessException(
 				new String((sbyte*)p));
 		}
 
-		public void drawLine(float op1, float op2, float op3, float op4,
-				float op5, int op6, int op7, int op8, int op9){
-			Native.drawLine(p,op1,op2,op3,op4,op5,op6,op7,op8,op9);
+		public void drawLine(float x1, float y1, float x2, float y2,
+				float width, int dash1, int dash2, int dash3, int dash4){
+			Native.drawLine(p,x1,y1,x2,y2,width,dash1,dash2,dash3,dash4);
 			if (*(sbyte*)p != 0) throw new MemberAccessException(
 				new String((sbyte*)p));
 		}
 
-		public void drawBox(float op1, float op2, float op3, float op4,
-				float op5,int op6,int op7,int op8,int op9){
-			Native.drawBox(p,op1,op2,op3,op4,op5,op6,op7,op8,op9);
+		public void drawBox(float x1, float y1, float x2, float y2,
+				float width,int dash1,int dash2,int dash3,int dash4){
+			Native.drawBox(p,x1,y1,x2,y2,width,dash1,dash2,dash3,dash4);
 			if (*(sbyte*)p != 0) throw new MemberAccessException(
 				new String((sbyte*)p));
 		}
 
-		public void setYenSign(int op1){
-			Native.setYenSign(p,op1);
+		public void setYenSign(int yenSign){
+			Native.setYenSign(p,yenSign);
 			if (*(sbyte*)p != 0) throw new MemberAccessException(
 				new String((sbyte*)p));
 		}
