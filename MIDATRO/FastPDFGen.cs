@@ -9,8 +9,6 @@
  */
 using System;
 using System.IO;
-using System.Security;
-using System.Runtime;
 using System.Drawing;
 using System.Drawing.Imaging;
 
@@ -35,8 +33,8 @@ namespace MIDATRO {
             // Any exception from building a FileInfo for the path is rethrown as an
             // ArgumentException that names the path, and w.start is then not called.
             try {
-                FileInfo fi = new FileInfo(filename);
-            } catch (Exception e) {
+                new FileInfo(filename);
+            } catch (Exception) {
                 throw new System.ArgumentException("File Read Error(" + filename + ")");
             }
             w.start(filename);
@@ -80,8 +78,8 @@ namespace MIDATRO {
         public void startPage(string filename) {
             // Same path check as start, done before the native page is opened.
             try {
-                FileInfo fi = new FileInfo(filename);
-            } catch (Exception e) {
+                new FileInfo(filename);
+            } catch (Exception) {
                 throw new System.ArgumentException("File Read Error(" + filename + ")");
             }
             w.startPage(filename);
@@ -122,7 +120,7 @@ namespace MIDATRO {
             // Any GDI+ load failure becomes an ArgumentException that names the file.
             try {
                 myBitmap = new Bitmap(imageFile);
-            } catch (Exception e) {
+            } catch (Exception) {
                 throw new System.ArgumentException("Imagefile Read Error(" + imageFile + ")");
             }
 
@@ -173,7 +171,7 @@ namespace MIDATRO {
             Bitmap myBitmap;
             try {
                 myBitmap = new Bitmap(imageFile);
-            } catch (Exception e) {
+            } catch (Exception) {
                 throw new System.ArgumentException("Imagefile Read Error(" + imageFile + ")");
             }
 

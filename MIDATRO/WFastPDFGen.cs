@@ -9,18 +9,15 @@ namespace MIDATRO{
 		public MFastPDFGen* p;
 
 		public WFastPDFGen(string filepath){
-			MFastPDFGen* tmp;
 			MFastPDFGen* mem;
-			// Raw storage is allocated first, then the engine is constructed in place with the
-			// template string.
+			// Raw storage is allocated first, then the engine is constructed in place with the path.
 			mem = (MFastPDFGen*)Native.@new(1928760u);
 			if (mem != null){
-				tmp = Native.construct(mem,filepath);
+				p = Native.construct(mem,filepath);
 			}
 			else{
-				tmp = null;
+				p = null;
 			}
-			p = tmp;
 			// After every native call the engine's first byte is checked. A nonzero value means it
 			// holds a null-terminated error message in the native 8-bit encoding, and that message
 			// becomes the exception text. Field-data calls and the constructor raise
