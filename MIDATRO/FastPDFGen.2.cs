@@ -201,60 +201,60 @@ namespace MIDATRO
 		/// </summary>
 		/// <param name="userPassword"></param>
 		/// <param name="ownerPassword"></param>
-		public void setCryptMode(string userPassword, string ownerPassword, bool op3, bool op4, bool op5, bool op6) 
+		public void setCryptMode(string userPassword, string ownerPassword, bool print, bool modify, bool copy, bool annotate) 
 		{ 
-			int int_op3, int_op4, int_op5, int_op6 ;
+			int int_print, int_modify, int_copy, int_annotate ;
 
-			if (op3==true)	
+			if (print==true)	
 			{ 
-				int_op3 = 1 ;
+				int_print = 1 ;
 			}else{
-				int_op3 = 0 ;
+				int_print = 0 ;
 			}
 
-			if (op4==true)	
+			if (modify==true)	
 			{ 
-				int_op4 = 1 ;
+				int_modify = 1 ;
 			}else{
-				int_op4 = 0 ;
+				int_modify = 0 ;
 			}
 
-			if (op5==true)	
+			if (copy==true)	
 			{ 
-				int_op5 = 1 ;
+				int_copy = 1 ;
 			}else{
-				int_op5 = 0 ;
+				int_copy = 0 ;
 			}
 
-			if (op6==true)	
+			if (annotate==true)	
 			{ 
-				int_op6 = 1 ;
+				int_annotate = 1 ;
 			}else{
-				int_op6 = 0 ;
+				int_annotate = 0 ;
 			}
 
 			// The receiver takes the four permission switches as ints, 1 for true and 0 for false,
-			// in the order op3..op6.
-			w.setCryptMode( userPassword, ownerPassword, int_op3, int_op4, int_op5, int_op6 ); 
+			// in the order print, modify, copy, annotate.
+			w.setCryptMode( userPassword, ownerPassword, int_print, int_modify, int_copy, int_annotate ); 
 		}
 
 		/// <summary>
 		/// 円記号処理
 		/// </summary>
-		/// <param name="op1">true:\でなく、円記号を利用する</param>
-		public void setYenSign(bool op1) 
+		/// <param name="yenSign">true:\でなく、円記号を利用する</param>
+		public void setYenSign(bool yenSign) 
 		{ 
-			int int_op1 ;
+			int int_yenSign ;
 
-			if (op1==true)	
+			if (yenSign==true)	
 			{ 
-				int_op1 = 1 ;
+				int_yenSign = 1 ;
 			}else{
-				int_op1 = 0 ;
+				int_yenSign = 0 ;
 			}
 			
 			// true is sent as 1 and false as 0.
-			w.setYenSign( int_op1 );
+			w.setYenSign( int_yenSign );
 		}
 
 
